@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Data;
 using System.Linq;
+using AliOss;
 
 
 namespace OCRClientV3

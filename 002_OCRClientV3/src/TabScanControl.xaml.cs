@@ -229,6 +229,14 @@ namespace OCRClientV3
         {
         }
 
+        private void btn_userlogin_Click(object sender, RoutedEventArgs e)
+        {
+            OCRClientV3_Global.ShowForm();
+            UserLogin userLogin = new UserLogin();
+            userLogin.ChangeTextEvent += new UserLogin.ChangeTextHandler(ChangeBtn);
+            userLogin.ShowDialog();
+        }
+
         private void button_NetProxy_Click(object sender, RoutedEventArgs e)
         {
             // The MiddleLayer form is shown without a dialog and is left open. Only the proxy
