@@ -9,8 +9,8 @@ namespace OCRClientV3
     /// </summary>
     public sealed class SQLiteWrapper
     {
-        private static readonly SQLiteWrapper instance = new SQLiteWrapper();
         private static readonly string[] columns = { "pagetype", "time", "type", "guid", "filePath", "scanCount", "size", "result", "taskNo", "schoolId", "subjectId" };
+        private static readonly SQLiteWrapper instance = new SQLiteWrapper();
         private readonly string connectionString = "Data Source=" + System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OCRClientV3.db");
         private readonly object dbLock = new object();
 

@@ -1,0 +1,43 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using Xunit;
+
+namespace OCRClientV3.Tests
+{
+    [Collection("server")]
+    public class PdfTests
+    {
+        [Fact]
+        public void CheckPdfReadsWhatJpg2PdfMade()
+        {
+            GlobalDirectory directory = GlobalDirectory.GetInstance();
+            directory.ClearJpgDirectory();
+            for (int i = 0; i < 3; i++)
+            {
+                using (Bitmap page = new Bitmap(400, 560))
+                using (MemoryStream jpg = new MemoryStream())
+                {
+                    page.Save(jpg, ImageFormat.Jpeg);
+                    File.WriteAllBytes(directory.jpgDirectory + i.ToString("D5") + ".jpg", jpg.ToArray());
+                }
+            }
+            string pdf = directory.pdfDirectory + Guid.NewGuid().ToString("N") + ".pdf";
+            directory.JPG2PDF(pdf);
+
+            Assert.True(OCRClientV3_Global.CheckPDF(pdf));
+            Assert.Equal(3, OCRClientV3_Global.iUploadPdfNum);
+            Assert.Equal(new FileInfo(pdf).Length, OCRClientV3_Global.iFileSizeByte);
+        }
+
+        [Fact]
+        public void CheckPdfRejectsAFileThatIsNotAPdf()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "not a pdf");
+            Assert.False(OCRClientV3_Global.CheckPDF(path));
+            Assert.False(OCRClientV3_Global.CheckPDF(path + ".missing"));
+        }
+    }
+}
