@@ -24,6 +24,7 @@ namespace OCRClientV3.Tests
         public void Dispose()
         {
             Server.Stop();
+            Directory.Delete(Server.StoreDir, true);
             OCRClientV3_Setting.GetInstance().Init();
         }
     }
