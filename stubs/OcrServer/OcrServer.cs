@@ -1,7 +1,8 @@
 // Stand-in for the marking server and the OSS storage, for local runs and tests.
 // A small HttpListener server that answers the calls the client makes (login, OSS token and
 // append upload, upload notifications, direct upload, third-party exam data, page info, logs,
-// update check) from data.json and from the files it keeps in its store folder.
+// update check and download, proxy check) from data.json and from the files it keeps in its store
+// folder.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -161,8 +162,14 @@ namespace OcrServer
             string rawQuery;
             string path = SplitRawUrl(req.RawUrl, out rawQuery);
             Dictionary<string, string> q = ParseQuery(rawQuery);
+            // A request in proxy form carries the absolute URL in its request line.
+            bool proxied = (req.RawUrl ?? "").IndexOf("://", StringComparison.Ordinal) >= 0;
 
-            if (Is(path, "user/login") && method == "POST")
+            if (proxied && Is(path, "ruok") && method == "GET")
+            {
+                Reply(ctx, 200, "OK");
+            }
+            else if (Is(path, "user/login") && method == "POST")
             {
                 Login(ctx);
             }
@@ -239,6 +246,10 @@ namespace OcrServer
             else if (Is(path, "update/version") && method == "GET")
             {
                 ReplyJson(ctx, 200, new { version = data.version, url = data.updateUrl });
+            }
+            else if (path.StartsWith("update/", StringComparison.OrdinalIgnoreCase) && method == "GET")
+            {
+                UpdateFile(ctx, path.Substring(7));
             }
             else
             {
@@ -408,6 +419,28 @@ namespace OcrServer
             }
             MarkReceived(guid, rawQuery);
             Reply(ctx, 200, "OK");
+        }
+
+        /// <summary>
+        /// Sends a file of the "update" folder beside data.json, as the update download.
+        /// </summary>
+        private void UpdateFile(HttpListenerContext ctx, string name)
+        {
+            string file = IsSafeName(name) ? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "update", name) : null;
+            if (file == null || !File.Exists(file))
+            {
+                Reply(ctx, 404, "Not found: update/" + name);
+                return;
+            }
+            using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                HttpListenerResponse res = ctx.Response;
+                res.StatusCode = 200;
+                res.ContentType = "application/octet-stream";
+                res.ContentLength64 = fs.Length;
+                fs.CopyTo(res.OutputStream);
+                res.OutputStream.Close();
+            }
         }
 
         private void FileLen(HttpListenerContext ctx, Dictionary<string, string> q)
