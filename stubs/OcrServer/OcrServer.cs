@@ -181,17 +181,13 @@ namespace OcrServer
             {
                 OssPut(ctx, path.Substring(4), q);
             }
-            else if (Is(path, "upload") && method == "GET" && q.ContainsKey("gettime"))
+            else if ((Is(path, "upload") || Is(path, "upload3")) && method == "GET" && q.ContainsKey("gettime"))
             {
                 Reply(ctx, 200, DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
             }
             else if (Is(path, "upload") && method == "POST")
             {
                 Notify(ctx, q, rawQuery);
-            }
-            else if (Is(path, "upload3") && method == "GET" && q.ContainsKey("gettime"))
-            {
-                Reply(ctx, 200, DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture));
             }
             else if (Is(path, "upload3") && method == "GET" && q.ContainsKey("getfilelen"))
             {
@@ -446,7 +442,7 @@ namespace OcrServer
         private void FileLen(HttpListenerContext ctx, Dictionary<string, string> q)
         {
             string guid = Get(q, "guid");
-            if (string.IsNullOrEmpty(guid) || !IsSafeName(guid))
+            if (!IsSafeName(guid))
             {
                 Reply(ctx, 400, "missing or invalid guid");
                 return;
@@ -463,7 +459,7 @@ namespace OcrServer
         private void DirectUpload(HttpListenerContext ctx, Dictionary<string, string> q, string rawQuery)
         {
             string guid = Get(q, "guid");
-            if (string.IsNullOrEmpty(guid) || !IsSafeName(guid))
+            if (!IsSafeName(guid))
             {
                 ReadBody(ctx.Request);
                 Reply(ctx, 400, "missing or invalid guid");

@@ -29,7 +29,6 @@ namespace Saraff.Twain
 
         private static readonly string[] PageExtensions = { ".jpg", ".jpeg", ".png", ".bmp", ".tif", ".tiff" };
 
-        private readonly Dictionary<TwCap, object> capabilities = new Dictionary<TwCap, object>();
         private bool dsmOpen;
         private bool sourceOpen;
         private int sourceIndex;
@@ -98,15 +97,13 @@ namespace Saraff.Twain
         public void CloseDataSource()
         {
             sourceOpen = false;
-            capabilities.Clear();
         }
 
         /// <summary>
-        /// Records the value; the virtual scanner ignores it.
+        /// The virtual scanner has no capabilities to set; the value is ignored.
         /// </summary>
         public void SetCap(TwCap capability, object value)
         {
-            capabilities[capability] = value;
         }
 
         /// <summary>
@@ -195,13 +192,9 @@ namespace Saraff.Twain
             foreach (string file in Directory.GetFiles(folder))
             {
                 string extension = Path.GetExtension(file);
-                foreach (string pageExtension in PageExtensions)
+                if (Array.Exists(PageExtensions, e => string.Equals(extension, e, StringComparison.OrdinalIgnoreCase)))
                 {
-                    if (string.Equals(extension, pageExtension, StringComparison.OrdinalIgnoreCase))
-                    {
-                        pages.Add(file);
-                        break;
-                    }
+                    pages.Add(file);
                 }
             }
             if (pages.Count == 0)
