@@ -73,18 +73,14 @@ namespace OCRClientV3
             else
             {
                 // The A4 pages keep 25-point margins; the A3 pages have none so a large scan fills
-                // the sheet.
+                // the sheet. Both go into one document, which switches page size between them.
                 Document document = new Document(PageSize.A4, 25, 25, 25, 25);
-                Document documentA3 = new Document(PageSize.A3, 0, 0, 0, 0);
 
                 using (FileStream fs = new FileStream(pdf, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
 
                     PdfWriter.GetInstance(document, fs);
                     document.Open();
-
-                    PdfWriter.GetInstance(documentA3, fs);
-                    documentA3.Open();
 
                     foreach (string jpg in jpgFiles)
                     {
@@ -108,46 +104,45 @@ namespace OCRClientV3
                                     //强制A3横向
                                     image.ScaleToFit(PageSize.A3.Width, PageSize.A3.Height);
                                     image.Alignment = iTextSharp.text.Image.MIDDLE_ALIGN | iTextSharp.text.Image.TEXTWRAP;//水平居中
-                                    documentA3.Add(image);
-                                    // PageType records which document took the last image and
-                                    // decides which one is closed below.
+                                    document.SetPageSize(PageSize.A3);
+                                    document.SetMargins(0, 0, 0, 0);
+                                    document.NewPage();
+                                    document.Add(image);
+                                    // PageType records which page size took the last image.
                                     PageType = 1;
                                     continue;
                                 }
                             }
 
 
-                            // Both branches fit the image into A4 less 25 points each way, e.g.
-                            // 595x842 becomes 570x817; smaller images keep their size.
-                            if (image.Height > (PageSize.A4.Height - 25))
+                            // Both branches fit the image into A4 less the 25-point margin on each
+                            // side, e.g. 595x842 becomes 545x792; smaller images keep their size.
+                            if (image.Height > (PageSize.A4.Height - 50))
                             {
                                 //原有高度适当缩小保证A4显示需求
-                                image.ScaleToFit(PageSize.A4.Width - 25, PageSize.A4.Height - 25);
+                                image.ScaleToFit(PageSize.A4.Width - 50, PageSize.A4.Height - 50);
                             }
-                            else if (image.Width > PageSize.A4.Width - 25)
+                            else if (image.Width > PageSize.A4.Width - 50)
                             {
                                 //原有高度适当缩小保证A4显示需求
-                                image.ScaleToFit(PageSize.A4.Width - 25, PageSize.A4.Height - 25);
+                                image.ScaleToFit(PageSize.A4.Width - 50, PageSize.A4.Height - 50);
                             }
                             image.Alignment = iTextSharp.text.Image.MIDDLE_ALIGN | iTextSharp.text.Image.TEXTWRAP;//水平居中
 
+                            if (PageType == 1)
+                            {
+                                document.SetPageSize(PageSize.A4);
+                                document.SetMargins(25, 25, 25, 25);
+                                document.NewPage();
+                            }
                             document.Add(image);
                             PageType = 2;
                         }
                     }
 
-                    // Only one document is closed, chosen by the last page added; PageType is
-                    // reset to 0 for the next call.
-                    if (PageType == 1)
-                    {
-                        documentA3.Close();
-                        PageType = 0;
-                    }
-                    else
-                    {
-                        document.Close();
-                        PageType = 0;
-                    }
+                    // PageType is reset to 0 for the next call.
+                    document.Close();
+                    PageType = 0;
                 }
             }
         }

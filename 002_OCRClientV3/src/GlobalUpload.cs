@@ -73,17 +73,6 @@ namespace OCRClientV3
                     long length = info.Length;
 
                     tagFileInfo fileInfo = new tagFileInfo(log, guid, filePath, length, type);
-                    // Only the most recently added answer-sheet scan reports percent to the UI.
-                    // The flag is cleared on every entry already queued, so two scans never drive
-                    // the progress display at once.
-                    if (type == "扫描答题卡")
-                    {
-                        fileInfo.tellUploadPercent = true;
-                        for (int i=0; i<listFileInfo.Count; i++)
-                        {
-                            listFileInfo[i].tellUploadPercent = false;
-                        }
-                    }
 
                     //去重
                     if (listFileInfo.Count > 0)
@@ -97,6 +86,17 @@ namespace OCRClientV3
                             {
                                 return;
                             }
+                        }
+                    }
+                    // Only the most recently added answer-sheet scan reports percent to the UI.
+                    // The flag is cleared on every entry already queued, so two scans never drive
+                    // the progress display at once.
+                    if (type == "扫描答题卡")
+                    {
+                        fileInfo.tellUploadPercent = true;
+                        for (int i=0; i<listFileInfo.Count; i++)
+                        {
+                            listFileInfo[i].tellUploadPercent = false;
                         }
                     }
 
@@ -120,14 +120,6 @@ namespace OCRClientV3
                     long length = info.Length;
 
                     tagFileInfo fileInfo = new tagFileInfo(log, guid, filePath, length, type);
-                    if (type == "扫描答题卡")
-                    {
-                        fileInfo.tellUploadPercent = true;
-                        for (int i = 0; i < listFileInfo.Count; i++)
-                        {
-                            listFileInfo[i].tellUploadPercent = false;
-                        }
-                    }
                     if (listFileInfo.Count > 0)
                     {
                         for (int i = 0; i < listFileInfo.Count; i++)
@@ -137,6 +129,14 @@ namespace OCRClientV3
                             {
                                 return;
                             }
+                        }
+                    }
+                    if (type == "扫描答题卡")
+                    {
+                        fileInfo.tellUploadPercent = true;
+                        for (int i = 0; i < listFileInfo.Count; i++)
+                        {
+                            listFileInfo[i].tellUploadPercent = false;
                         }
                     }
                     //添加队列
@@ -166,7 +166,10 @@ namespace OCRClientV3
         {           
             lock (listFileLock)
             {
-                for (int i = 0; i < listFileInfo.Count; i++)
+                // The queue is emptied first, so Add does not see the same paths as duplicates.
+                List<tagFileInfo> closedList = new List<tagFileInfo>(listFileInfo);
+                listFileInfo.Clear();
+                for (int i = 0; i < closedList.Count; i++)
                 {
                     // Each re-queued file gets a fresh dash-free GUID, so its database row and log
                     // are keyed apart from the entry it was copied from.
@@ -176,21 +179,24 @@ namespace OCRClientV3
 
                     // Add takes listFileLock again on this same thread. Monitor locks are
                     // re-entrant, so this nested call does not block.
-                    GlobalUpload.GetInstance().Add(log, guid, listFileInfo[i].filePath, "上传PDF");
+                    GlobalUpload.GetInstance().Add(log, guid, closedList[i].filePath, "上传PDF");
                 }
             }
         }
         public void Close(string guid)
         {
             //删除对应上传线程
-            for(int i=0; i<uploadThList.Count; i++)
+            lock (listFileLock)
             {
-                // Only the thread registered for this guid is aborted. Its OssUploadInfo entry
-                // stays in uploadThList with a null thread.
-                if(uploadThList[i].guid == guid )
+                for(int i=0; i<uploadThList.Count; i++)
                 {
-                    uploadThList[i].uploadTh.Abort();
-                    uploadThList[i].uploadTh = null;
+                    // Only the thread registered for this guid is aborted. Its OssUploadInfo entry
+                    // stays in uploadThList with a null thread.
+                    if(uploadThList[i].guid == guid && uploadThList[i].uploadTh != null)
+                    {
+                        uploadThList[i].uploadTh.Abort();
+                        uploadThList[i].uploadTh = null;
+                    }
                 }
             }
             //上传线程关闭后，对应文件列表也要修改，不管成功还是失败
@@ -227,9 +233,9 @@ namespace OCRClientV3
                                 }
                                 break;
                             case (int)eOCRClientVersion.history:
-                                if (UploadthirdParameter.ThirdPageValue)
+                                if (HistorythirdParameter.ThirdPageValue)
                                 {
-                                    SQLiteWrapper.GetInstance().Insert(ThirdPage.ThirdPageType, listFileInfo[i].time, listFileInfo[i].type, listFileInfo[i].guid, listFileInfo[i].filePath, "", listFileInfo[i].size.ToString(), "重新上传", UploadthirdParameter.sendTaskNo, UploadthirdParameter.sendSchoolID, UploadthirdParameter.sendSubjectID);
+                                    SQLiteWrapper.GetInstance().Insert(ThirdPage.ThirdPageType, listFileInfo[i].time, listFileInfo[i].type, listFileInfo[i].guid, listFileInfo[i].filePath, "", listFileInfo[i].size.ToString(), "重新上传", HistorythirdParameter.sendTaskNo, HistorythirdParameter.sendSchoolID, HistorythirdParameter.sendSubjectID);
                                 }
                                 else
                                 {
@@ -254,12 +260,19 @@ namespace OCRClientV3
         public void CloseAll()
         {
             //删除对应上传线程
-            for (int i = 0; i < uploadThList.Count; i++)
+            lock (listFileLock)
             {
-                uploadThList[i].uploadTh.Abort();
-                uploadThList[i].uploadTh = null;
+                for (int i = 0; i < uploadThList.Count; i++)
+                {
+                    // Close leaves a closed entry with a null thread.
+                    if (uploadThList[i].uploadTh != null)
+                    {
+                        uploadThList[i].uploadTh.Abort();
+                    }
+                    uploadThList[i].uploadTh = null;
+                }
+                uploadThList.Clear();
             }
-            uploadThList.Clear();
             //上传线程关闭后，对应文件列表也要修改，不管成功还是失败
             lock (listFileLock)
             {
@@ -314,14 +327,14 @@ namespace OCRClientV3
                         if (ThirdPage.ThirdPageType != "特殊答题卡")
                         {
                             Thread rth = new Thread(new ParameterizedThreadStart(Thread_UploadWindowsServer));
-                            rth.Start(listFileInfo[i]);
+                            rth.Start(fileListTemp[i]);
                         }
 
                         tagFileInfo info;
                         List<tagFileInfo> infoTemp = listFileInfo;
-                        info = infoTemp.FirstOrDefault(s => s.guid == guid);
                         lock (listFileLock)
                         {
+                            info = infoTemp.FirstOrDefault(s => s.guid == guid);
                             listFileInfo.Remove(info);
                         }
                     }
@@ -370,9 +383,9 @@ namespace OCRClientV3
                         }
                         tagFileInfo info;
                         List<tagFileInfo> infoTemp = listFileInfo;
-                        info = infoTemp.FirstOrDefault(s => s.guid == guid);
                         lock (listFileLock)
                         {
+                            info = infoTemp.FirstOrDefault(s => s.guid == guid);
                             listFileInfo.Remove(info);
                         }
                     }
@@ -762,7 +775,7 @@ namespace OCRClientV3
                         else
                         {
                             ret = oUpload.post_ocrServer(OCRClientV3_Setting.GetInstance().serverUrl
-                    + "?guid=" + fileInfo.guid + "&online=0&userid=" + userId + "&type=0&judgeright = 0&length =0&taskNumber=0^school=0^subject=0");
+                    + "?guid=" + fileInfo.guid + "&online=0&userid=" + userId + "&type=0&judgeright=0&length=0&taskNumber=0^school=0^subject=0");
                         }
                     }
                     break;

@@ -75,16 +75,18 @@ namespace OCRClientV3
                 // This is set in addition to the credentials on the proxy object.
                 httpWebRequest.UseDefaultCredentials = true;
                 httpWebRequest.Method = "GET";
-                HttpWebResponse httpWebResponse = (System.Net.HttpWebResponse)httpWebRequest.GetResponse();
-                Stream stream = httpWebResponse.GetResponseStream();
-                StreamReader stmRead = new StreamReader(stream);
-                if (stmRead.ReadLine() == "OK")
+                using (HttpWebResponse httpWebResponse = (System.Net.HttpWebResponse)httpWebRequest.GetResponse())
+                using (Stream stream = httpWebResponse.GetResponseStream())
+                using (StreamReader stmRead = new StreamReader(stream))
                 {
-                    return true;
-                }
-                else
-                {
-                    return false;
+                    if (stmRead.ReadLine() == "OK")
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        return false;
+                    }
                 }
             }
             catch (Exception e)

@@ -209,7 +209,7 @@ namespace OCRClientV3
         /// Walks the rows of the current page and queues a new upload for each row whose result is
         /// "重新上传". These rows are built only to read their values and are never added to the list.
         /// </summary>
-        public void HistoryTableReStartUpload()
+        public async void HistoryTableReStartUpload()
         {
             List<List<string>> lst = SQLiteWrapper.GetInstance().Query();
 
@@ -271,7 +271,7 @@ namespace OCRClientV3
                     {
                         HistorythirdParameter.ThirdPageValue = false;
                     }
-                    string path = item.ToolTip.ToString();
+                    string path = Convert.ToString(item.ToolTip);
 
 
                     if (File.Exists(path))
@@ -289,9 +289,9 @@ namespace OCRClientV3
                         // Switches the main tab control to index 5 once the job is queued.
                         OCRClientV3_Global.ehTabControlIndex.Invoke(5, null);
 
-                        // Blocks the calling thread for 3 seconds after each queued job, so
-                        // uploads start spaced apart.
-                        System.Threading.Thread.Sleep(3000);
+                        // Waits 3 seconds after each queued job, so uploads start spaced apart,
+                        // without blocking the UI thread this routine runs on.
+                        await System.Threading.Tasks.Task.Delay(3000);
                     }
                     else
                     {
@@ -337,6 +337,7 @@ namespace OCRClientV3
             // touched there.
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new System.Threading.ThreadStart(() =>
             {
+                InitComboxPageIndex();
                 InitPage();
                 Init();
             }));
@@ -491,7 +492,7 @@ namespace OCRClientV3
 
 
                 // Reads the full path kept in the tooltip, not the file name shown in the grid.
-                string path = item.ToolTip.ToString();
+                string path = Convert.ToString(item.ToolTip);
 
 
                 if (File.Exists(path))
@@ -651,6 +652,7 @@ namespace OCRClientV3
                 comboBoxPageIndex.Items.Add((i + 1).ToString());
             }
             comboBoxPageIndex.SelectedIndex = 0;
+            comboBoxPageIndex.SelectionChanged -= comboBoxPageIndex_SelectionChanged;
             comboBoxPageIndex.SelectionChanged += comboBoxPageIndex_SelectionChanged;
             stackPanel_page.Children.Add(comboBoxPageIndex);
 

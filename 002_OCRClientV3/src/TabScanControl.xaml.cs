@@ -57,6 +57,7 @@ namespace OCRClientV3
                 comboBox_saoMiaoYi.SelectedIndex = 0;
                 twain.SetSelectedIndex(0);
             }
+            twain.Dispose();
 
             if (OCRClientV3_Setting.GetInstance().strScanAutoRotate == "1")
             {
@@ -117,6 +118,12 @@ namespace OCRClientV3
                     }
                 }
 
+                if (this.comboBox_saoMiaoYi.SelectedItem == null)
+                {
+                    MessageBox.Show("未找到扫描仪");
+                    return;
+                }
+
                 // The order matters here. The progress flag is set and the image folder is emptied
                 // before the view switches to tab 1 and the scan thread starts, so the new scan's
                 // pages are not mixed with old files.
@@ -125,8 +132,8 @@ namespace OCRClientV3
                 directory.ClearJpgDirectory();
                 OCRClientV3_Global.ehTabControlIndex(1, null);
 
-                // This throws if no scanner is selected, for example when no scanner was found at
-                // startup. The catch below then shows the exception text.
+                // Not null here: the check above has already returned when no scanner is selected,
+                // for example when no scanner was found at startup.
                 string strItem = (string)this.comboBox_saoMiaoYi.SelectedItem;
                 // The fi-7460 gets its own thread body, which sets iSaoMiaoYiType to 1. The
                 // progress view reads that type to decide where its page count comes from.
@@ -179,9 +186,15 @@ namespace OCRClientV3
                 OCRClientV3_Global.bSaoMiaoYiContinue = true;
                 TwainWrapper twain = new TwainWrapper();
                 twain.SetSelectedIndex(saomiaoSel);
-                // If Acquire throws, Dispose is skipped and the wrapper is not released.
-                twain.Acquire();
-                twain.Dispose();
+                // Dispose runs even if Acquire throws, so the wrapper is always released.
+                try
+                {
+                    twain.Acquire();
+                }
+                finally
+                {
+                    twain.Dispose();
+                }
             }
             catch (Exception ex)
             {
@@ -205,8 +218,14 @@ namespace OCRClientV3
                 OCRClientV3_Global.bSaoMiaoYiContinue = true;
                 TwainWrapper twain = new TwainWrapper();
                 twain.SetSelectedIndex(saomiaoSel);
-                twain.Acquire();
-                twain.Dispose();
+                try
+                {
+                    twain.Acquire();
+                }
+                finally
+                {
+                    twain.Dispose();
+                }
             }
             catch (Exception ex)
             {

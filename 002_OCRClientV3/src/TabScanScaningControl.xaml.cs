@@ -22,15 +22,13 @@ namespace OCRClientV3
         {
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Threading.ThreadStart(() =>
             {
-                // For type 1 a new ScanToFile handler is attached on every page event. Each extra
-                // handler repeats the label update.
+                // For type 1 the ScanToFile handler is detached before it is attached, so repeated
+                // page events leave only one handler updating the label and the count.
                 if (OCRClientV3_Global.iSaoMiaoYiType == 1)
                 {
+                    Startup.fiscan.ScanToFile -= fiscan_ScanToFile;
                     Startup.fiscan.ScanToFile += fiscan_ScanToFile;
                     this.label_pageIndex.Foreground = OCRClientV3_Global.Paint();
-                    // This reads the label before any fiscan event has updated it, so the stored
-                    // count can lag by one event.
-                    OCRClientV3_Global.ScanCount = this.label_pageIndex.Content.ToString();
                 }
                 else
                 {
@@ -58,8 +56,9 @@ namespace OCRClientV3
         public void fiscan_ScanToFile(object sender, AxFiScnLib._DFiScnEvents_ScanToFileEvent e)
         {
             // This is raised by the fiscan control and updates the label directly, with no
-            // Dispatcher call.
+            // Dispatcher call. The count is stored here, when it arrives.
             label_pageIndex.Content = e.scanCount;
+            OCRClientV3_Global.ScanCount = e.scanCount.ToString();
         }
     }
 }

@@ -183,6 +183,7 @@ namespace OCRClientV3
             // or unreadable file throws here before anything is shelved.
             PdfReader reader = new PdfReader(OCRClientV3_Global.PdfFilePath);
             long fileSizeBytes = reader.FileLength;
+            reader.Close();
             GlobalUpload.GetInstance().PauseUpload(OCRClientV3_Global.Guid, OCRClientV3_Global.PdfFilePath, fileSizeBytes.ToString());
             
             System.Windows.MessageBox.Show("扫描文件已经保存在历史记录，GUID:" + OCRClientV3_Global.Guid, "提示");
@@ -221,6 +222,7 @@ namespace OCRClientV3
 
                 PdfReader reader = new PdfReader(OCRClientV3_Global.PdfFilePath);
                 long fileSizeBytes = reader.FileLength;
+                reader.Close();
               
                 GlobalUpload.GetInstance().PauseUpload(OCRClientV3_Global.Guid, OCRClientV3_Global.PdfFilePath, fileSizeBytes.ToString());
 
@@ -338,9 +340,15 @@ namespace OCRClientV3
                 TwainWrapper twainCapture = new TwainWrapper();
                 twainCapture.SetSelectedIndex(selValue);
 
-                twainCapture.Acquire();
-                // Skipped if Acquire throws; the catch only reports and logs.
-                twainCapture.Dispose();
+                try
+                {
+                    twainCapture.Acquire();
+                }
+                finally
+                {
+                    // Runs even if Acquire throws; the catch only reports and logs.
+                    twainCapture.Dispose();
+                }
             }
             catch (Exception ex)
             {

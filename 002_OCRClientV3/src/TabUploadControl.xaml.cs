@@ -469,7 +469,7 @@ namespace OCRClientV3
                 e.Effects = DragDropEffects.Copy;
             }
             System.Array array = (Array)e.Data.GetData(System.Windows.DataFormats.FileDrop);
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; array != null && i < array.Length; i++)
             {
                 String str = array.GetValue(i).ToString();
                 bool bHasFile = true;

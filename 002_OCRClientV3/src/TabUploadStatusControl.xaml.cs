@@ -66,10 +66,10 @@ namespace OCRClientV3
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (ThreadStart)delegate()
             {
                 List<tagFileInfo> tempInfo = GlobalUpload.GetInstance().GetFileInfo();
-                if (tempInfo.Count > 0)
+                if (tempInfo.Count > 0 && !OCRClientV3_Global.pause)
                 {
-                    // Only switches the caption to "取消上传" when the queue is non-empty; an empty
-                    // queue leaves the caption as it was.
+                    // Only switches the caption to "取消上传" when the queue is non-empty and not
+                    // paused; otherwise the caption is left as it was.
                     button_zanTingQuanBu.Content = "取消上传";
                 }
 

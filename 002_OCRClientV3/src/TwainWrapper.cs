@@ -147,8 +147,8 @@ namespace OCRClientV3
                         fiscan.FileType = 5;
                         fiscan.ShowSourceUI = false;
 
-                        // Handlers are added on every Acquire and never removed, so repeated scans
-                        // on one wrapper accumulate them.
+                        // Handlers are added on every Acquire and removed again in Dispose, so
+                        // repeated scans do not accumulate them on the shared control.
                         fiscan.NegotiateCapabilities += new System.EventHandler(fiscan_NegotiateCapabilities);
                         fiscan.ScanToFile += (fiscan_ScanToFile);
 
@@ -215,6 +215,8 @@ namespace OCRClientV3
             {
                 if (OCRClientV3_Global.iSaoMiaoYiType == 1)
                 {
+                    fiscan.NegotiateCapabilities -= fiscan_NegotiateCapabilities;
+                    fiscan.ScanToFile -= fiscan_ScanToFile;
                     fiscan.CloseScanner(hwnd);
                     t.CloseDSM();
                 }

@@ -45,24 +45,34 @@ namespace OCRClientV3
 
         /// <summary>
         /// Makes up to five attempts, with waits of 3, 10, 30 and 60 seconds between them. A
-        /// success (percent == 1) breaks out early. After the fifth failed attempt there is no
-        /// wait.
+        /// success (percent == 1) breaks out early, and Close stops further attempts. After the
+        /// fifth failed attempt there is no wait.
         /// </summary>
         private void Thread_Upload()
         {
-            for (int j = 0; j < 5; j++)
+            for (int j = 0; j < 5 && !bClose; j++)
             {
                 percent = 0;
                 FileStream fileStream = null;
                 BinaryReader binaryReader = null;
-                // The file is reopened on every attempt because each attempt closes it, either on
-                // the failed length query or in the finally block.
-                fileStream = new FileStream(m_fileNamePath, FileMode.Open, FileAccess.Read);
-                binaryReader = new BinaryReader(fileStream);
-                // When bReUpload is set, no request is sent. The file is opened and left open, and
-                // the loop runs all five attempts with their waits.
+                // When bReUpload is set, no request is sent and the file is not opened, and the
+                // loop runs all five attempts with their waits.
                 if (!OCRClientV3_Global.bReUpload)
                 {
+                    // The file is reopened on every attempt because each attempt closes it, either on
+                    // the failed length query or in the finally block. A file that cannot be opened
+                    // fails the upload.
+                    try
+                    {
+                        fileStream = new FileStream(m_fileNamePath, FileMode.Open, FileAccess.Read);
+                    }
+                    catch (Exception exp)
+                    {
+                        LocalLog.GetInstance().Info(exp.ToString());
+                        percent = -1;
+                        return;
+                    }
+                    binaryReader = new BinaryReader(fileStream);
                     bool Thirdvalue = false;
                     switch (OCRClientV3_Global.NMode)
                     {
@@ -236,9 +246,8 @@ namespace OCRClientV3
                                 stream1 = request.GetRequestStream();
                                 stream1.Write(formdataBytes, 0, formdataBytes.Length);
                             }
-                            // Stopping through bClose leaves the loop with nothing written after
-                            // it. The request then completes short of ContentLength when the
-                            // multipart format is in use.
+                            // Stopping through bClose leaves the loop, and the request is then
+                            // aborted, so a partial body is never sent as a whole file.
                             while (num4 > 0 && !bClose)
                             {
                                 // A pause closes the stream and skips getting a response. Percent
@@ -279,7 +288,11 @@ namespace OCRClientV3
                                     num4 = binaryReader.Read(buffer, 0, num1);
                                 }
                             }
-                            if (!OCRClientV3_Global.pause)
+                            if (bClose)
+                            {
+                                request.Abort();
+                            }
+                            else if (!OCRClientV3_Global.pause)
                             {
                                 // In the multipart case the trailer must follow the file bytes and
                                 // come before GetResponse. Otherwise the declared length is never
@@ -450,6 +463,8 @@ namespace OCRClientV3
                     Stream StreamResponse = response.GetResponseStream();
                     StreamReader reader = new StreamReader(StreamResponse);
                     string retStr = reader.ReadLine();
+                    reader.Close();
+                    response.Close();
                     LocalLog.GetInstance().Info("post_ocrServer--------------------------address:：Response" + retStr);
                     return 1;
                 }

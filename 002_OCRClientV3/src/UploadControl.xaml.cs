@@ -105,7 +105,7 @@ namespace OCRClientV3
 
         /// <summary>
         /// Runs once on the UI thread, queued from the constructor. Each call adds a random amount
-        /// between 0 and 0.99 to the displayed speed.
+        /// between 0 and 0.99 to the stored speed, which is shown divided by 1000 as in UpdateText.
         /// </summary>
         private void UpdateNetworkInterface()
         {
@@ -116,7 +116,7 @@ namespace OCRClientV3
                 int value = ran.Next(100);
                 var bite = (float)(value * 0.01);
                 _speed += bite;
-                txtbox_speed.Text = (_speed).ToString("F2") + " KB/s";
+                txtbox_speed.Text = (_speed / 1000).ToString("F2") + " KB/s";
                 int num = (int)((_percent) * OCRClientV3_Global.iUploadPdfNum);
                 txtbox_PageNum.Text = num + "/" + OCRClientV3_Global.iUploadPdfNum + "页";
               

@@ -47,9 +47,8 @@ namespace OCRClientV3
             try
             {
                 string strPost = JsonConvert.SerializeObject(new { userName = UserName, password = Password });
-                // ASCII encoding turns any non-ASCII character in the name or password into '?',
-                // so the server receives different credentials.
-                ASCIIEncoding encoding = new ASCIIEncoding();
+                // UTF-8 keeps any non-ASCII character in the name or password as it was typed.
+                UTF8Encoding encoding = new UTF8Encoding();
                 Byte[] bytes = encoding.GetBytes(strPost);
 
 
@@ -86,6 +85,8 @@ namespace OCRClientV3
                 // Only the first line of the response body is read, so the JSON reply must fit on
                 // a single line; a pretty-printed body would not parse.
                 string strResult = readerResult.ReadLine();
+                readerResult.Close();
+                rsp.Close();
 
                 JsonInfo jsLoginState = JsonConvert.DeserializeObject<JsonInfo>(strResult);
 

@@ -137,6 +137,8 @@ namespace OCRClientV3
                     // Only the first line of the body is parsed, so the server has to send its
                     // JSON on a single line.
                     string res = sr.ReadLine();
+                    sr.Close();
+                    wResp.Close();
                     ThirdPageInfo thirdpageinfo = JsonConvert.DeserializeObject<ThirdPageInfo>(res);
                     MessageBox.Show(thirdpageinfo.msg);
                     return;
@@ -171,6 +173,8 @@ namespace OCRClientV3
                 // As above, only the first line is read. A null or empty result makes pageinfo1
                 // null, and the NullReferenceException that follows lands in the catch block.
                 string res1 = sr1.ReadLine();
+                sr1.Close();
+                wResp1.Close();
                 PageInfo1 pageinfo1 = JsonConvert.DeserializeObject<PageInfo1>(res1);
 
                 // Any other combination of success and errorCode gets no message and leaves the

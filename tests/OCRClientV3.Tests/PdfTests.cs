@@ -32,6 +32,32 @@ namespace OCRClientV3.Tests
         }
 
         [Fact]
+        public void Jpg2PdfKeepsWideAndTallScansOnTheirPages()
+        {
+            GlobalDirectory directory = GlobalDirectory.GetInstance();
+            directory.ClearJpgDirectory();
+            int[][] sizes = { new[] { 400, 560 }, new[] { 3200, 2000 }, new[] { 1000, 1400 } };
+            for (int i = 0; i < sizes.Length; i++)
+            {
+                using (Bitmap page = new Bitmap(sizes[i][0], sizes[i][1]))
+                using (MemoryStream jpg = new MemoryStream())
+                {
+                    page.Save(jpg, ImageFormat.Jpeg);
+                    File.WriteAllBytes(directory.jpgDirectory + i.ToString("D5") + ".jpg", jpg.ToArray());
+                }
+            }
+            string pdf = directory.pdfDirectory + Guid.NewGuid().ToString("N") + ".pdf";
+            directory.JPG2PDF(pdf);
+
+            Assert.True(OCRClientV3_Global.CheckPDF(pdf));
+            Assert.Equal(3, OCRClientV3_Global.iUploadPdfNum);
+            iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(pdf);
+            Assert.Equal(iTextSharp.text.PageSize.A3.Height, reader.GetPageSize(2).Height);
+            Assert.Equal(iTextSharp.text.PageSize.A4.Height, reader.GetPageSize(3).Height);
+            reader.Close();
+        }
+
+        [Fact]
         public void CheckPdfRejectsAFileThatIsNotAPdf()
         {
             string path = Path.GetTempFileName();

@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace OCRClientV3.Tests
@@ -47,6 +49,10 @@ namespace OCRClientV3.Tests
             Assert.Equal(1, upload.post_ocrServer(OCRClientV3_Setting.GetInstance().serverUrl + "?guid=" + guid + "&online=0"));
             Assert.Contains(guid, File.ReadAllText(Path.Combine(fixture.Server.StoreDir, "received.log")));
             Assert.Equal(0, upload.post_ocrServer(ServerFixture.DownUrl + "upload?guid=" + guid));
+
+            // More posts than the two connections a host gets must not wait for a held one.
+            Task<bool> repeated = Task.Run(() => Enumerable.Range(0, 3).All(i => upload.post_ocrServer(OCRClientV3_Setting.GetInstance().serverUrl + "?guid=" + guid + "&online=0") == 1));
+            Assert.True(repeated.Wait(10000) && repeated.Result);
         }
 
         [Fact]

@@ -26,6 +26,9 @@ namespace OCRClientV3.Tests
             Server.Stop();
             Directory.Delete(Server.StoreDir, true);
             OCRClientV3_Setting.GetInstance().Init();
+            // The upload queue's polling thread logs its abort when the test domain unloads, and
+            // Mono's web requests hang by then, so that log posts nowhere.
+            OCRClientV3_Setting.GetInstance().errorUrl = "";
         }
     }
 
