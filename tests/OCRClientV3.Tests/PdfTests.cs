@@ -14,28 +14,7 @@ namespace OCRClientV3.Tests
         {
             GlobalDirectory directory = GlobalDirectory.GetInstance();
             directory.ClearJpgDirectory();
-            for (int i = 0; i < 3; i++)
-            {
-                using (Bitmap page = new Bitmap(400, 560))
-                using (MemoryStream jpg = new MemoryStream())
-                {
-                    page.Save(jpg, ImageFormat.Jpeg);
-                    File.WriteAllBytes(directory.jpgDirectory + i.ToString("D5") + ".jpg", jpg.ToArray());
-                }
-            }
-            string pdf = directory.pdfDirectory + Guid.NewGuid().ToString("N") + ".pdf";
-            directory.JPG2PDF(pdf);
-
-            Assert.True(OCRClientV3_Global.CheckPDF(pdf));
-            Assert.Equal(3, OCRClientV3_Global.iUploadPdfNum);
-            Assert.Equal(new FileInfo(pdf).Length, OCRClientV3_Global.iFileSizeByte);
-        }
-
-        [Fact]
-        public void Jpg2PdfKeepsWideAndTallScansOnTheirPages()
-        {
-            GlobalDirectory directory = GlobalDirectory.GetInstance();
-            directory.ClearJpgDirectory();
+            // An ordinary page, a wide scan that goes to A3, and a tall one back on A4.
             int[][] sizes = { new[] { 400, 560 }, new[] { 3200, 2000 }, new[] { 1000, 1400 } };
             for (int i = 0; i < sizes.Length; i++)
             {
@@ -51,6 +30,7 @@ namespace OCRClientV3.Tests
 
             Assert.True(OCRClientV3_Global.CheckPDF(pdf));
             Assert.Equal(3, OCRClientV3_Global.iUploadPdfNum);
+            Assert.Equal(new FileInfo(pdf).Length, OCRClientV3_Global.iFileSizeByte);
             iTextSharp.text.pdf.PdfReader reader = new iTextSharp.text.pdf.PdfReader(pdf);
             Assert.Equal(iTextSharp.text.PageSize.A3.Height, reader.GetPageSize(2).Height);
             Assert.Equal(iTextSharp.text.PageSize.A4.Height, reader.GetPageSize(3).Height);
